@@ -158,10 +158,9 @@ namespace IIoTEnablement
             request.AddHeader("Authorization", "Bearer " + _deviceAccessToken);
 
             rootcafilepath = _rootCAFilePath;
-            // These paths must match the ones CreateCertificateOnAWS writes. Windows paths are
-            // case-insensitive, so privatekey.pem finds privateKey.pem.
+            // These paths must match the ones CreateCertificateOnAWS writes, case included.
             certificatefilepath = string.Format("{0}\\certificate.pem", certificatefolder);
-            privatekeyfilepath = string.Format("{0}\\privatekey.pem", certificatefolder);
+            privatekeyfilepath = string.Format("{0}\\privateKey.pem", certificatefolder);
 
             // The JSON below refers to these files by the same field names, so both must change
             // together.

@@ -7,9 +7,6 @@ using Microsoft.Azure.Devices;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Blob;
 using Microsoft.WindowsAzure.Storage.Auth;
-using Microsoft.Azure.Devices.Shared;
-using Microsoft.Azure.Devices.Common;
-using Microsoft.Azure.Devices.Common.Exceptions;
 
 namespace IIoTEnablement
 {

@@ -87,10 +87,10 @@ namespace IIoTEnablement
             Tag = tag;
         }
         /// <summary>
-        /// This declares its own PropertyChanged, which hides the collection's base event, so
-        /// listeners on the base event never hear of IPAddress changes.
+        /// Overrides the collection's event, so listeners through INotifyPropertyChanged hear of
+        /// IPAddress changes.
         /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;  
+        protected override event PropertyChangedEventHandler PropertyChanged;  
         private void NotifyPropertyChanged(string info)  
         {  
             if (PropertyChanged != null)  

@@ -49,7 +49,7 @@ namespace IIoTEnablement
 
         public IPAddress IncrementIPAddress(IPAddress address, int offset)
         {
-            return ModIPAddress(address, 1);
+            return ModIPAddress(address, offset);
         }
 
         public IPAddress ModIPAddress(IPAddress address, int offset)

@@ -75,7 +75,7 @@ namespace IIoTEnablement
         public void SetLogPath(string logPath)
         {
             Console.Write("Logger : SetLogPath");
-            this.logPath = logPath;
+            this.LogPath = logPath;
         }
         public void SetLogSize(int logSize)
         {

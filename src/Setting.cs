@@ -171,10 +171,6 @@ namespace IIoTEnablement
             return rtnValue;
         }
 
-        /// <summary>
-        /// csBrokerHost is read here but never written by SetRegistrationSetting, so it keeps
-        /// whatever the file holds.
-        /// </summary>
         public static int GetRegistrationSetting(ref RegistrationSetting registrationSetting)
         {
 
@@ -220,6 +216,7 @@ namespace IIoTEnablement
             setupIni.IniWriteValue("RegistrationSetting", "csHost", registrationSetting.csHost.ToString(), "Setting.ini");
             setupIni.IniWriteValue("RegistrationSetting", "brokerPort", registrationSetting.brokerPort.ToString(), "Setting.ini");
             setupIni.IniWriteValue("RegistrationSetting", "apiToken", registrationSetting.apiToken.ToString(), "Setting.ini");
+            setupIni.IniWriteValue("RegistrationSetting", "csBrokerHost", registrationSetting.csBrokerHost.ToString(), "Setting.ini");
             setupIni.IniWriteValue("RegistrationSetting", "azureConnectionString", registrationSetting.azureConnectionString.ToString(), "Setting.ini");
             setupIni.IniWriteValue("RegistrationSetting", "awsHost", registrationSetting.awsHost.ToString(), "Setting.ini");
             setupIni.IniWriteValue("RegistrationSetting", "awsRootKeyPath", registrationSetting.awsRootKeyPath.ToString(), "Setting.ini");
