@@ -91,13 +91,29 @@ example)
     start
     trap stop EXIT
     gateway=("[::1]:$GATEWAY_PORT" "$GATEWAY_TOKEN" "$(cat /proc/sys/kernel/random/uuid)" "00:11:22:33:44:55")
+    extra=()
     case "$cloud" in
-    thingworx) extra=("http://127.0.0.1:$TWX_PORT" "$TWX_USER" "$TWX_PASSWORD") ;;
-    aws) extra=("$AWS_POLICY_NAME") ;;
-    *) extra=() ;;
+    selmeria) resource=api/v1/system/remotecontrol ;;
+    thingworx)
+        extra=("http://127.0.0.1:$TWX_PORT" "$TWX_USER" "$TWX_PASSWORD")
+        resource=api/v1/cloud/thingworx
+        ;;
+    aws)
+        extra=("$AWS_POLICY_NAME")
+        resource="api/v1/helper/upload?resource=/modbusawsiot"
+        ;;
+    azure) resource=api/v1/cloud/azure ;;
+    *) resource= ;;
     esac
     cd "$IIOT_WORKDIR"
-    mono "$root/examples/bin/Debug/net48/Example.exe" "$cloud" "${gateway[@]}" "${extra[@]}"
+    status=0
+    mono "$root/examples/bin/Debug/net48/Example.exe" "$cloud" "${gateway[@]}" "${extra[@]}" || status=$?
+    if [ -n "$resource" ]; then
+        echo "The gateway now holds at $resource:"
+        curl -skg -H "Authorization: Bearer $GATEWAY_TOKEN" "https://[::1]:$GATEWAY_PORT/$resource"
+        echo
+    fi
+    exit $status
     ;;
 *)
     echo "usage: standins.sh start | stop | run COMMAND... | example CLOUD" >&2
