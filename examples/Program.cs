@@ -44,7 +44,7 @@ namespace IIoTEnablement.Example
                 {
                     var registration = new SelmeriaCSRegistration();
                     registration.SetRegistrationParameters(registrationSetting.csHost, registrationSetting.apiToken, args[1], args[2], remoteControlInfo);
-                    registration.SetDeviceParameters(new RemoteControlCG { enable = true, keepalive = 55, remoteHost = registrationSetting.csBrokerHost, remotePort = registrationSetting.brokerPort, remoteProtocol = "mqtt" });
+                    registration.SetDeviceParameters(new RemoteControlCG { keepalive = 55, remoteHost = registrationSetting.csBrokerHost, remotePort = registrationSetting.brokerPort, remoteProtocol = "mqtt" });
                     result = registration.RegisterDevice();
                 }
             }

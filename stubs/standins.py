@@ -36,9 +36,6 @@ class Handler(BaseHTTPRequestHandler):
         if self.command != "HEAD":
             self.wfile.write(data)
 
-    def allowed(self):
-        return True
-
     def dispatch(self):
         if self.allowed():
             self.route()
