@@ -146,7 +146,7 @@ namespace IIoTEnablement
             // ServicePointManager is process-wide, so this also applies to every later HTTPS
             // request in the process.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            var restClient = new RestClient(System.String.Format("https://{0}", _deviceIpv6Address));
+            var restClient = new RestClient(DeviceManager.GetDeviceUrl(_deviceIpv6Address));
             var certificatefolder = string.Format("C:\\AWSCertificate\\{0}", _deviceUuid);
             var rootcafilepath = string.Empty;
             var certificatefilepath = string.Empty;
@@ -168,11 +168,12 @@ namespace IIoTEnablement
             request.AddFile("certificatefilename", certificatefilepath);
             request.AddFile("privatekeyfilename", privatekeyfilepath);
 
-            // For example, uuid abc gives $aws/things/abc/shadow/update.
-            _deviceTopic = System.String.Format("$aws/things/{0}/shadow/update", _deviceUuid);
+            // Unless SetAWSRegistrationParameters set a topic: for example, uuid abc gives
+            // $aws/things/abc/shadow/update.
+            string topic = string.IsNullOrEmpty(_deviceTopic) ? System.String.Format("$aws/things/{0}/shadow/update", _deviceUuid) : _deviceTopic;
             // 8883 is the standard port for MQTT over TLS. The device uuid is used as the thing
             // name, the client id and the topic.
-            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new AWSDeviceRegistrationInfo { enable = true, sentbychange = false, payloadtype = "2", mythingname = _deviceUuid, rootcafilename = "rootcafilename", certificatefilename = "certificatefilename", privatekeyfilename = "privatekeyfilename", port = "8883", clientid = _deviceUuid, topic = _deviceTopic, targethost = _serverUrl }, Newtonsoft.Json.Formatting.Indented);
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new AWSDeviceRegistrationInfo { enable = true, sentbychange = false, payloadtype = "2", mythingname = _deviceUuid, rootcafilename = "rootcafilename", certificatefilename = "certificatefilename", privatekeyfilename = "privatekeyfilename", port = "8883", clientid = _deviceUuid, topic = topic, targethost = _serverUrl }, Newtonsoft.Json.Formatting.Indented);
             request.AddParameter("jsonData", json);
 
             IRestResponse response = restClient.Execute(request);
@@ -212,7 +213,7 @@ namespace IIoTEnablement
         private int AttachCertificateToThing()
         {
             // Needs _awsThingInfo and _awsKeyInfo from the two create steps. Returns 0 when the
-            // CLI exits within _programTimeout, otherwise -1.
+            // CLI exits with code 0 within _programTimeout, otherwise -1.
             int result = 0;
             string pathName = string.Empty;
             string arguments = string.Empty;
@@ -233,7 +234,7 @@ namespace IIoTEnablement
             process.StartInfo.CreateNoWindow = true;
             process.Start();
 
-            if (process.WaitForExit(_programTimeout))
+            if (process.WaitForExit(_programTimeout) && process.ExitCode == 0)
             {
                 result = 0;
             }
@@ -248,8 +249,8 @@ namespace IIoTEnablement
         // Attach policy to certificate of the thing
         private int AttachPolicyToCertificate()
         {
-            // Needs _awsKeyInfo from CreateCertificateOnAWS. Returns 0 when the CLI exits within
-            // _programTimeout, otherwise -1.
+            // Needs _awsKeyInfo from CreateCertificateOnAWS. Returns 0 when the CLI exits with
+            // code 0 within _programTimeout, otherwise -1.
             int result = 0;
             string pathName = string.Empty;
             string arguments = string.Empty;
@@ -268,7 +269,7 @@ namespace IIoTEnablement
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
-            if (process.WaitForExit(_programTimeout))
+            if (process.WaitForExit(_programTimeout) && process.ExitCode == 0)
             {
                 result = 0;
             }
@@ -305,8 +306,8 @@ namespace IIoTEnablement
         // Create certificate on AWS cloud portal
         private int CreateCertificateOnAWS()
         {
-            // On success, stores the CLI's JSON reply in _awsKeyInfo; on timeout, returns -1 and
-            // leaves it unchanged.
+            // On success, stores the CLI's JSON reply in _awsKeyInfo; on timeout or a failing exit
+            // code, returns -1 and leaves it unchanged.
             int result = 0;
             string pathName = string.Empty;
             string arguments = string.Empty;
@@ -339,10 +340,12 @@ namespace IIoTEnablement
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
-            if (process.WaitForExit(_programTimeout))
+            // Standard output is read while the CLI runs, so a reply larger than the pipe buffer
+            // does not block it.
+            var outputReader = process.StandardOutput.ReadToEndAsync();
+            if (process.WaitForExit(_programTimeout) && process.ExitCode == 0)
             {
-                // Standard output is read only after the process has exited.
-                string output = process.StandardOutput.ReadToEnd();
+                string output = outputReader.Result;
                 Console.WriteLine("output:{0}", output);
                 awsKeyInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<AWSKeyInfo>(output);
                 Console.WriteLine("awsKeyInfo.thingArn = {0}", awsKeyInfo.certificateArn);
@@ -383,9 +386,10 @@ namespace IIoTEnablement
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
-            if (process.WaitForExit(_programTimeout))
+            var outputReader = process.StandardOutput.ReadToEndAsync();
+            if (process.WaitForExit(_programTimeout) && process.ExitCode == 0)
             {
-                string output = process.StandardOutput.ReadToEnd();
+                string output = outputReader.Result;
                 Console.WriteLine("output:{0}", output);
                 // Json.NET fills thingArn and thingName by matching the CLI's JSON keys.
                 awsThingInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<AWSThingInfo>(output);

@@ -50,14 +50,16 @@ namespace IIoTEnablement
             // argument each.
             pc1.StartInfo.Arguments = string.Format("{0} {1} {2}", QuoteArgument(serverURL), QuoteArgument(deviceAccessToken), QuoteArgument(deviceIPV6));
             pc1.StartInfo.UseShellExecute = false;
-            // Output is redirected but never read, so a helper that writes more than the pipe
-            // buffer can block and WaitForExit never returns.
+            // Output is redirected and read to its end before the wait, so a helper that writes
+            // more than the pipe buffer holds does not block.
             pc1.StartInfo.RedirectStandardOutput = true;
             pc1.StartInfo.CreateNoWindow = true;
             pc1.Start();
+            pc1.StandardOutput.ReadToEnd();
             // Blocks with no timeout until the helper exits.
             pc1.WaitForExit();
             int pc1ExitCode = pc1.ExitCode;
+            pc1.Dispose();
             if (pc1ExitCode.Equals(0))
             {
                 _logger.LogEvent(string.Format("[Info]:Azure registration...OK"));

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 
 namespace IIoTEnablement
 {
@@ -60,8 +61,8 @@ namespace IIoTEnablement
         }
 
         /// <summary>
-        /// Copies a DEVICECONFIG into this view model. DNS must hold at least two entries, or
-        /// reading index 1 throws; a null DNS list also throws.
+        /// Copies a DEVICECONFIG into this view model. A DNS server that the list does not hold,
+        /// or a null DNS list, leaves DNS1 or DNS2 null.
         /// </summary>
         public Device(DEVICECONFIG deviceConfig, string groupName, string tag)
         {
@@ -78,8 +79,8 @@ namespace IIoTEnablement
             Netmask = deviceConfig.NetworkSetting.Netmask;
             Gateway = deviceConfig.NetworkSetting.Gateway;
             Subnet = deviceConfig.NetworkSetting.Subnet;
-            DNS1 = deviceConfig.NetworkSetting.DNS[0];
-            DNS2 = deviceConfig.NetworkSetting.DNS[1];
+            DNS1 = deviceConfig.NetworkSetting.DNS?.ElementAtOrDefault(0);
+            DNS2 = deviceConfig.NetworkSetting.DNS?.ElementAtOrDefault(1);
             // Device status
             ConnectionStatus = deviceConfig.DeviceStatus;
             // Additional information

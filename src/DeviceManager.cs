@@ -61,10 +61,24 @@ namespace IIoTEnablement
             request.AddHeader("Authorization", "Bearer " + deviceAccessToken);
             request.AddParameter("application/json", JsonConvert.SerializeObject(remoteControlInfoForDevice), ParameterType.RequestBody);
 
-            IRestResponse response = new RestClient(String.Format("https://{0}", ipv6Address)).Execute(request);
+            IRestResponse response = new RestClient(GetDeviceUrl(ipv6Address)).Execute(request);
             responseContent = response.Content;
 
             return response.StatusCode;
+        }
+
+        /// <summary>
+        /// The CG's base URL. A bare IPv6 literal such as fe80::1 goes in brackets to form the host;
+        /// an address already in brackets, with or without a port, is kept as it is.
+        /// </summary>
+        public static string GetDeviceUrl(string ipv6Address)
+        {
+            if (Uri.CheckHostName(ipv6Address) == UriHostNameType.IPv6 && !ipv6Address.StartsWith("["))
+            {
+                return String.Format("https://[{0}]", ipv6Address);
+            }
+
+            return String.Format("https://{0}", ipv6Address);
         }
 
         /// <summary>

@@ -12,20 +12,17 @@ namespace IIoTEnablement
     {
         private string logPath;
         private int logSize;
-        private static object _fileLock;
+        private static object _fileLock = new object();
         public string FilePath { get; set; }
         public string FileName { get; set; }
         public string LogPath { get; set; }
 
         public Logger()
         {
-            _fileLock = new object();
         }
 
         public Logger(string logPath)
         {
-
-            _fileLock = new object();
 
             this.LogPath = logPath;
 

@@ -97,9 +97,7 @@ namespace IIoTEnablement
             // Allow Tls 1.2.  Note this is also the default for .net 4.7 and above.
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 
-            // The address goes straight into the host part of the URL. A bare IPv6 literal would
-            // need brackets to form a valid host.
-            RestClient client = new RestClient(String.Format("https://{0}", _deviceIpv6Address));
+            RestClient client = new RestClient(DeviceManager.GetDeviceUrl(_deviceIpv6Address));
 
             var request = new RestRequest("api/v1/cloud/thingworx", Method.GET);
 
@@ -130,7 +128,7 @@ namespace IIoTEnablement
             // Allow Tls 1.2.  Note this is also the default for .net 4.7 and above.
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 
-            RestClient client = new RestClient(String.Format("https://{0}", _deviceIpv6Address));
+            RestClient client = new RestClient(DeviceManager.GetDeviceUrl(_deviceIpv6Address));
 
             var request = new RestRequest("api/v1/cloud/thingworx", Method.PUT);
 
@@ -142,9 +140,7 @@ namespace IIoTEnablement
 
             // Serialize Device Registration Info of object to json format
             var jsonData = JsonConvert.SerializeObject(thingWorxDeviceRegInfo, Formatting.Indented);
-            // The body is passed as a named parameter rather than as a raw JSON body. RestSharp
-            // decides how a named parameter is encoded on a PUT.
-            request.AddParameter("jsonData", jsonData);
+            request.AddParameter("application/json", jsonData, ParameterType.RequestBody);
             IRestResponse response = client.Execute(request);
             String content = response.Content;
             Console.WriteLine("Response: {0}", content);
@@ -310,7 +306,7 @@ namespace IIoTEnablement
 
             String content = string.Empty;
 
-            RestClient client = new RestClient(String.Format("https://" + _deviceIpv6Address));
+            RestClient client = new RestClient(DeviceManager.GetDeviceUrl(_deviceIpv6Address));
 
             var request = new RestRequest("api/v1/system/remotecontrol", Method.PUT);
 

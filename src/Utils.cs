@@ -11,7 +11,7 @@ namespace IIoTEnablement
     {
         /// <summary>
         /// Splits deviceCount across at most maxThreadNumber threads. Example: 10 devices and 4
-        /// threads give 3 per thread and 10/3+1 = 4 threads. When deviceCount is an exact multiple,
+        /// threads give 3 per thread and 10/3 rounded up = 4 threads. When deviceCount is an exact multiple,
         /// the result is exact: 8 and 4 give 2 each. maxThreadNumber must be nonzero. When
         /// deviceCount is 0, the first branch sets 0 per thread.
         /// </summary>
@@ -27,9 +27,9 @@ namespace IIoTEnablement
             if (deviceCount > maxThreadNumber)
             {
                 deviceNumberForEachThread = deviceCount / maxThreadNumber + 1;
-                // Rounds the thread count up so the remainder gets its own thread. Example: 10/3 =
-                // 3, plus 1 gives 4 threads, and the last one handles 1 device.
-                enabledThreadNumber = (deviceCount / deviceNumberForEachThread) + 1;
+                // Rounds the thread count up so the remainder gets its own thread. Example: 10/3
+                // rounded up gives 4 threads, and the last one handles 1 device; 9/3 gives 3.
+                enabledThreadNumber = (deviceCount + deviceNumberForEachThread - 1) / deviceNumberForEachThread;
                 return;
             }
 

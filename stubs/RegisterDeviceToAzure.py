@@ -23,6 +23,8 @@ def main(server_url, token, address):
     info = {"enable": True,
             "connection_string": "HostName=%s;DeviceId=%s;SharedAccessKey=%s" % (fields["HostName"], device_id, key),
             "transport_protocol": "mqtt", "update_type": "interval", "update_interval": 60}
+    if ":" in address and not address.startswith("["):
+        address = "[%s]" % address  # a bare IPv6 literal
     request = urllib.request.Request("https://%s/api/v1/cloud/azure" % address, data=json.dumps(info).encode(),
                                      method="PUT", headers={"Content-Type": "application/json",
                                                             "Authorization": "Bearer " + token})

@@ -60,19 +60,11 @@ class Gateway(Handler):
         if self.command != "PUT" or self.path not in self.writable:
             return self.answer(404, {"error": "not found"})
         try:
-            value = self.multipart() if self.path == UPLOAD else self.json_or_form()
+            value = self.multipart() if self.path == UPLOAD else json.loads(self.body())
         except ValueError as error:
             return self.answer(400, {"error": str(error)})
         self.state[self.path] = value
         self.answer(200, value)
-
-    def json_or_form(self):
-        data = self.body().decode()
-        # RestSharp sends AddParameter("jsonData", json) on a PUT form-encoded, whatever the
-        # Content-Type header says.
-        if data.startswith("jsonData="):
-            data = parse_qs(data)["jsonData"][0]
-        return json.loads(data)
 
     def multipart(self):
         head = "Content-Type: %s\r\n\r\n" % self.headers.get("Content-Type", "")

@@ -12,7 +12,9 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 state=$root/obj/standins
 export MONO_IOMAP=all
-export GATEWAY_PORT=${GATEWAY_PORT:-18443} GATEWAY_TOKEN=${GATEWAY_TOKEN:-gateway-token}
+export GATEWAY_PORT=${GATEWAY_PORT:-443} GATEWAY_TOKEN=${GATEWAY_TOKEN:-gateway-token}
+# The address as the tool passes it: a bare IPv6 literal on the gateway's own port 443.
+export GATEWAY_ADDRESS=$([ "$GATEWAY_PORT" = 443 ] && echo ::1 || echo "[::1]:$GATEWAY_PORT")
 export GATEWAY_CERT=$state/gateway.crt GATEWAY_KEY=$state/gateway.key
 export CS_PORT=${CS_PORT:-18081} CS_TOKEN=${CS_TOKEN:-cs-token}
 export TWX_PORT=${TWX_PORT:-18082} TWX_USER=${TWX_USER:-Administrator} TWX_PASSWORD=${TWX_PASSWORD:-twx-password}
@@ -63,7 +65,7 @@ start() {
         -e "s|^awsRootKeyPath=.*|awsRootKeyPath=$GATEWAY_CERT|" \
         -e "s|^ignoreSSLCertificateError=.*|ignoreSSLCertificateError=1|" \
         "$root/src/Setting.ini" >"$IIOT_WORKDIR/Setting.ini"
-    echo "stand-ins: gateway https://[::1]:$GATEWAY_PORT (token $GATEWAY_TOKEN)," \
+    echo "stand-ins: gateway $GATEWAY_ADDRESS, https://[::1]:$GATEWAY_PORT (token $GATEWAY_TOKEN)," \
         "Selmeria CS http://127.0.0.1:$CS_PORT (token $CS_TOKEN)," \
         "ThingWorx http://127.0.0.1:$TWX_PORT ($TWX_USER / $TWX_PASSWORD), moto $AWS_ENDPOINT_URL;" \
         "working directory $IIOT_WORKDIR"
@@ -90,7 +92,7 @@ example)
     dotnet build "$root/examples/Example.csproj" -v q -nologo
     start
     trap stop EXIT
-    gateway=("[::1]:$GATEWAY_PORT" "$GATEWAY_TOKEN" "$(cat /proc/sys/kernel/random/uuid)" "00:11:22:33:44:55")
+    gateway=("$GATEWAY_ADDRESS" "$GATEWAY_TOKEN" "$(cat /proc/sys/kernel/random/uuid)" "00:11:22:33:44:55")
     extra=()
     case "$cloud" in
     selmeria) resource=api/v1/system/remotecontrol ;;

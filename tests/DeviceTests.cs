@@ -24,5 +24,18 @@ namespace IIoTEnablement.Tests
             Assert.Equal(1, device.ConnectionStatus);
             Assert.Equal(new[] { "IPAddress" }, heard);
         }
+
+        [Fact]
+        public void TakesAConfigWithOneDNSServerOrNone()
+        {
+            var config = new DEVICECONFIG();
+            config.NetworkSetting = new NETWORKSETTING { DNS = new List<string> { "10.0.0.1" } };
+            var device = new Device(config, "group", "tag");
+            Assert.Equal(new[] { "10.0.0.1", null }, new[] { device.DNS1, device.DNS2 });
+
+            config.NetworkSetting = new NETWORKSETTING();
+            device = new Device(config, "group", "tag");
+            Assert.Equal(new string[] { null, null }, new[] { device.DNS1, device.DNS2 });
+        }
     }
 }

@@ -74,23 +74,30 @@ namespace IIoTEnablement.Tests
 
     public class AWSRegistrationTests
     {
-        [Fact]
-        public void RegisterDeviceMakesAThingWithACertificateAndUploadsItsFiles()
+        const string Upload = "api/v1/helper/upload?resource=/modbusawsiot";
+
+        static int Register(RemoteControlCS device, string serverUrl, string policyName)
         {
             Directory.SetCurrentDirectory(Standins.Get("IIOT_WORKDIR"));
-            var device = Standins.NewDevice();
-            string serverUrl = (string)Standins.Aws("iot describe-endpoint --endpoint-type iot:Data-ATS")["endpointAddress"];
             var registration = new AWSRegistration();
             registration.SetRegistrationParameters(serverUrl, Standins.GatewayAddress, Standins.Get("GATEWAY_TOKEN"), device);
             registration.SetAWSRootCAFilePath(Standins.Get("GATEWAY_CERT"));
-            registration.SetAWSPolicyArn(Standins.Get("AWS_POLICY_NAME"));
+            registration.SetAWSPolicyArn(policyName);
+            return registration.RegisterDevice();
+        }
 
-            Assert.Equal(0, registration.RegisterDevice());
+        [Fact]
+        public void RegisterDeviceMakesAThingWithACertificateAndUploadsItsFiles()
+        {
+            var device = Standins.NewDevice();
+            string serverUrl = (string)Standins.Aws("iot describe-endpoint --endpoint-type iot:Data-ATS")["endpointAddress"];
+
+            Assert.Equal(0, Register(device, serverUrl, Standins.Get("AWS_POLICY_NAME")));
 
             string certificateArn = (string)Standins.Aws("iot list-thing-principals --thing-name " + device.uuid)["principals"].Single();
             var policies = Standins.Aws("iot list-attached-policies --target " + certificateArn)["policies"];
             var certificate = Standins.Aws("iot describe-certificate --certificate-id " + certificateArn.Split('/').Last())["certificateDescription"];
-            var upload = Standins.Gateway("api/v1/helper/upload?resource=/modbusawsiot");
+            var upload = Standins.Gateway(Upload);
             Assert.Equal(Standins.Get("AWS_POLICY_NAME"), (string)policies.Single()["policyName"]);
             Assert.Equal(File.ReadAllText(Standins.Get("GATEWAY_CERT")), (string)upload["files"]["rootcafilename"]);
             Assert.Equal((string)certificate["certificatePem"], (string)upload["files"]["certificatefilename"]);
@@ -98,6 +105,31 @@ namespace IIoTEnablement.Tests
             var settings = upload["jsonData"];
             Assert.Equal(new[] { device.uuid, device.uuid, "$aws/things/" + device.uuid + "/shadow/update", serverUrl, "8883" },
                 new[] { "mythingname", "clientid", "topic", "targethost", "port" }.Select(name => (string)settings[name]));
+        }
+
+        [Fact]
+        public void RegisterDeviceStopsAtAFailingCLICallAndUploadsNothing()
+        {
+            // attach-principal-policy fails: the account has no such policy.
+            var device = Standins.NewDevice();
+            Assert.Equal(-1, Register(device, "iot.test", "no-such-policy"));
+            Assert.NotEqual(device.uuid, (string)Standins.Gateway(Upload, true)?["jsonData"]["mythingname"]);
+
+            // create-thing fails at once with nothing on standard output: nothing answers there.
+            string endpoint = Standins.Get("AWS_ENDPOINT_URL");
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL", "http://127.0.0.1:9");
+            Environment.SetEnvironmentVariable("AWS_MAX_ATTEMPTS", "1");
+            try
+            {
+                device = Standins.NewDevice();
+                Assert.Equal(-1, Register(device, "iot.test", Standins.Get("AWS_POLICY_NAME")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL", endpoint);
+                Environment.SetEnvironmentVariable("AWS_MAX_ATTEMPTS", null);
+            }
+            Assert.NotEqual(device.uuid, (string)Standins.Gateway(Upload, true)?["jsonData"]["mythingname"]);
         }
     }
 

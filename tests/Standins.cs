@@ -25,7 +25,7 @@ namespace IIoTEnablement.Tests
             return Environment.GetEnvironmentVariable(name) ?? throw new InvalidOperationException(name + " is not set: run the tests through stubs/standins.sh run");
         }
 
-        public static string GatewayAddress { get { return "[::1]:" + Get("GATEWAY_PORT"); } }
+        public static string GatewayAddress { get { return Get("GATEWAY_ADDRESS"); } }
 
         public static string CSHost { get { return "127.0.0.1:" + Get("CS_PORT"); } }
 
@@ -35,11 +35,14 @@ namespace IIoTEnablement.Tests
             return new RemoteControlCS { uuid = Guid.NewGuid().ToString(), mac = string.Format("00:11:22:{0:x2}:{1:x2}:{2:x2}", random.Next(256), random.Next(256), random.Next(256)) };
         }
 
-        public static JToken Gateway(string resource)
+        /// <summary>
+        /// What the gateway holds at resource; null where it holds nothing and orNothing is set.
+        /// </summary>
+        public static JToken Gateway(string resource, bool orNothing = false)
         {
             var request = new RestRequest(resource, Method.GET);
             request.AddHeader("Authorization", "Bearer " + Get("GATEWAY_TOKEN"));
-            return Read(new RestClient("https://" + GatewayAddress), request);
+            return Read(new RestClient("https://[::1]:" + Get("GATEWAY_PORT")), request, orNothing);
         }
 
         public static JToken CSDevices()
@@ -65,9 +68,13 @@ namespace IIoTEnablement.Tests
             return JToken.Parse(output);
         }
 
-        static JToken Read(RestClient client, RestRequest request)
+        static JToken Read(RestClient client, RestRequest request, bool orNothing = false)
         {
             IRestResponse response = client.Execute(request);
+            if (orNothing && response.StatusCode == HttpStatusCode.NotFound)
+            {
+                return null;
+            }
             Xunit.Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             return JToken.Parse(response.Content);
         }
