@@ -172,7 +172,7 @@ namespace IIoTEnablement
             // $aws/things/abc/shadow/update.
             string topic = string.IsNullOrEmpty(_deviceTopic) ? System.String.Format("$aws/things/{0}/shadow/update", _deviceUuid) : _deviceTopic;
             // 8883 is the standard port for MQTT over TLS. The device uuid is used as the thing
-            // name, the client id and the topic.
+            // name, the client id and, unless a topic was set, in the topic.
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(new AWSDeviceRegistrationInfo { enable = true, sentbychange = false, payloadtype = "2", mythingname = _deviceUuid, rootcafilename = "rootcafilename", certificatefilename = "certificatefilename", privatekeyfilename = "privatekeyfilename", port = "8883", clientid = _deviceUuid, topic = topic, targethost = _serverUrl }, Newtonsoft.Json.Formatting.Indented);
             request.AddParameter("jsonData", json);
 

@@ -11,8 +11,8 @@ namespace IIoTEnablement
     {
         /// <summary>
         /// Splits deviceCount across at most maxThreadNumber threads. Example: 10 devices and 4
-        /// threads give 3 per thread and 10/3 rounded up = 4 threads. When deviceCount is an exact multiple,
-        /// the result is exact: 8 and 4 give 2 each. maxThreadNumber must be nonzero. When
+        /// threads give 3 per thread and 10/3 rounded up = 4 threads. When deviceCount is an exact
+        /// multiple, the result is exact: 8 and 4 give 2 each. maxThreadNumber must be nonzero. When
         /// deviceCount is 0, the first branch sets 0 per thread.
         /// </summary>
         public static void CalculateThreadNumber(int deviceCount, int maxThreadNumber, ref int enabledThreadNumber, ref int deviceNumberForEachThread)
