@@ -39,7 +39,7 @@ namespace IIoTEnablement
         /// Returns 0 only when a HEAD on api/v1/devices with the token gets 200 OK. Any other
         /// status, or any exception, gives -1; a null serverUrl throws and is caught the same way.
         /// </summary>
-        public static int ValidateCSHost(string serverUrl, string apiTOken)
+        public static int ValidateCSHost(string serverUrl, string apiToken)
         {
             string modHost = string.Empty;
             int rtnValue = 0;
@@ -66,7 +66,7 @@ namespace IIoTEnablement
                 var request = new RestRequest("api/v1/devices", Method.HEAD);
                 request.RequestFormat = DataFormat.Json;
                 request.AddHeader("Content-Type", "application/json");
-                request.AddHeader("mx-api-token", apiTOken);
+                request.AddHeader("mx-api-token", apiToken);
 
                 var response = _client.Execute(request);
                 var content = response.Content; // raw content as string

@@ -22,25 +22,25 @@ namespace IIoTEnablement
         /// A missing key reads as an empty string, and Convert.ToInt32 throws FormatException on
         /// it. Every integer key must therefore be present.
         /// </summary>
-        public static int GetGeneralSetting(ref GeneralSetting gereralSetting)
+        public static int GetGeneralSetting(ref GeneralSetting generalSetting)
         {
             int rtnValue = 0;
             var setupIni = new SetupIni();
             string tempStr = string.Empty;
 
             tempStr = setupIni.IniReadValue("GeneralSetting", "RequestTimeout", "Setting.ini");
-            gereralSetting.requestTimeout = Convert.ToInt32(tempStr);
+            generalSetting.requestTimeout = Convert.ToInt32(tempStr);
 
             return rtnValue;
         }
 
-        public static int SetGeneralSetting(GeneralSetting gereralSetting)
+        public static int SetGeneralSetting(GeneralSetting generalSetting)
         {
             int rtnValue = 0;
 
             var setupIni = new SetupIni();
 
-            setupIni.IniWriteValue("GeneralSetting", "RequestTimeout", gereralSetting.requestTimeout.ToString(), "Setting.ini");
+            setupIni.IniWriteValue("GeneralSetting", "RequestTimeout", generalSetting.requestTimeout.ToString(), "Setting.ini");
 
             return rtnValue;
 
@@ -147,26 +147,26 @@ namespace IIoTEnablement
         /// <summary>
         /// The flag is stored as an integer, not as true or false.
         /// </summary>
-        public static int GetSecuritySetting(ref SecuritySetting secutirySetting)
+        public static int GetSecuritySetting(ref SecuritySetting securitySetting)
         {
             int rtnValue = 0;
             var setupIni = new SetupIni();
             string tempStr = string.Empty;
 
             tempStr = setupIni.IniReadValue("SecuritySetting", "ignoreSSLCertificateError", "Setting.ini");
-            secutirySetting.ignoreSSLCertificateError = Convert.ToInt32(tempStr);
+            securitySetting.ignoreSSLCertificateError = Convert.ToInt32(tempStr);
 
             return rtnValue;
 
         }
 
-        public static int SetSecuritySetting(SecuritySetting secutirySetting)
+        public static int SetSecuritySetting(SecuritySetting securitySetting)
         {
             int rtnValue = 0;
 
             var setupIni = new SetupIni();
 
-            setupIni.IniWriteValue("SecuritySetting", "ignoreSSLCertificateError", secutirySetting.ignoreSSLCertificateError.ToString(), "Setting.ini");
+            setupIni.IniWriteValue("SecuritySetting", "ignoreSSLCertificateError", securitySetting.ignoreSSLCertificateError.ToString(), "Setting.ini");
 
             return rtnValue;
         }

@@ -90,7 +90,7 @@ namespace IIoTEnablement
         /// Replaces the caller's object with the device's current ThingWorx cloud settings. If the
         /// body is empty, it can come back null.
         /// </summary>
-        public void GetDeviceRegistrationInfo(ref ThingWorxDeviceRegistrationInfo thingWorxsDeviceRegInfo)
+        public void GetDeviceRegistrationInfo(ref ThingWorxDeviceRegistrationInfo thingWorxDeviceRegInfo)
         {
             string addr = String.Empty;
 
@@ -110,8 +110,8 @@ namespace IIoTEnablement
             String content = response.Content;
             Console.WriteLine("Response: {0}", content);
 
-            // Get device registration info from response netadata
-            thingWorxsDeviceRegInfo = JsonConvert.DeserializeObject<ThingWorxDeviceRegistrationInfo>(content);
+            // Get device registration info from response metadata
+            thingWorxDeviceRegInfo = JsonConvert.DeserializeObject<ThingWorxDeviceRegistrationInfo>(content);
 
            
         }
@@ -247,7 +247,7 @@ namespace IIoTEnablement
             Console.WriteLine("Response: {0}", response.StatusCode);
 
 
-            // Get id of the key which is then used to set the key on CG device surfto facilitate connection
+            // Get id of the key which is then used to set the key on CG device to facilitate connection
             string query = string.Empty;
             
             // Service is generic; can get key/id/thumbprint for any key on ThingWorx server
