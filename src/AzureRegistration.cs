@@ -42,33 +42,33 @@ namespace IIoTEnablement
 
             deviceUUID = GenerateUUID();
             Console.WriteLine("Device ID: {0}", deviceUUID);
-            Process pc1 = new Process();
+            Process process = new Process();
             // The helper is looked up in the current working directory, not the assembly folder,
             // so a different working directory makes Start throw.
-            pc1.StartInfo.FileName = string.Format("{0}\\{1}", Directory.GetCurrentDirectory(), "RegisterDeviceToAzure.exe");
+            process.StartInfo.FileName = string.Format("{0}\\{1}", Directory.GetCurrentDirectory(), "RegisterDeviceToAzure.exe");
             // Each value is quoted so spaces or quotes in the URL, token or address stay one
             // argument each.
-            pc1.StartInfo.Arguments = string.Format("{0} {1} {2}", QuoteArgument(serverURL), QuoteArgument(deviceAccessToken), QuoteArgument(deviceIPV6));
-            pc1.StartInfo.UseShellExecute = false;
+            process.StartInfo.Arguments = string.Format("{0} {1} {2}", QuoteArgument(serverURL), QuoteArgument(deviceAccessToken), QuoteArgument(deviceIPV6));
+            process.StartInfo.UseShellExecute = false;
             // Output is redirected and read to its end before the wait, so a helper that writes
             // more than the pipe buffer holds does not block.
-            pc1.StartInfo.RedirectStandardOutput = true;
-            pc1.StartInfo.CreateNoWindow = true;
-            pc1.Start();
-            pc1.StandardOutput.ReadToEnd();
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.CreateNoWindow = true;
+            process.Start();
+            process.StandardOutput.ReadToEnd();
             // Blocks with no timeout until the helper exits.
-            pc1.WaitForExit();
-            int pc1ExitCode = pc1.ExitCode;
-            pc1.Dispose();
-            if (pc1ExitCode.Equals(0))
+            process.WaitForExit();
+            int exitCode = process.ExitCode;
+            process.Dispose();
+            if (exitCode.Equals(0))
             {
                 _logger.LogEvent(string.Format("[Info]:Azure registration...OK"));
-                return pc1ExitCode;
+                return exitCode;
             }
             else
             {
                 _logger.LogEvent(string.Format("[Error]:Azure registration...Fail"));
-                return pc1ExitCode;
+                return exitCode;
             }
         }
         /// <summary>

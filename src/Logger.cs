@@ -58,10 +58,10 @@ namespace IIoTEnablement
                         finfo.Directory.Create();
                     }
 
-                    var bytes = string.Format("{0:yyyy/MM/dd HH:mm:ss} {1}", DateTime.Now, message) + Environment.NewLine;
+                    var line = string.Format("{0:yyyy/MM/dd HH:mm:ss} {1}", DateTime.Now, message) + Environment.NewLine;
                     // UnicodeEncoding.Unicode is UTF-16 little-endian, and a new file starts with
                     // its byte order mark.
-                    File.AppendAllText(LogPath, bytes, UnicodeEncoding.Unicode);
+                    File.AppendAllText(LogPath, line, UnicodeEncoding.Unicode);
 
                 }
                 catch (Exception)

@@ -60,7 +60,7 @@ namespace IIoTEnablement
                     modHost = string.Format("http://{0}", serverUrl);
                 }
 
-                var _client = new RestClient(modHost);
+                var client = new RestClient(modHost);
 
                 // HEAD returns no body, so only the status code decides the result.
                 var request = new RestRequest("api/v1/devices", Method.HEAD);
@@ -68,7 +68,7 @@ namespace IIoTEnablement
                 request.AddHeader("Content-Type", "application/json");
                 request.AddHeader("mx-api-token", apiToken);
 
-                var response = _client.Execute(request);
+                var response = client.Execute(request);
                 var content = response.Content; // raw content as string
 
 

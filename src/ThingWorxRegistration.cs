@@ -252,12 +252,12 @@ namespace IIoTEnablement
             
             // Service is generic; can get key/id/thumbprint for any key on ThingWorx server
             query = String.Format("Thingworx/ApplicationKeys/{0}/Services/GetKeyID", this._deviceUuid);
-            var request1 = new RestRequest(query, Method.POST);
+            var keyIdRequest = new RestRequest(query, Method.POST);
 
-            request1.RequestFormat = DataFormat.Json;
-            request1.AddHeader("Content-Type", "application/json");
+            keyIdRequest.RequestFormat = DataFormat.Json;
+            keyIdRequest.AddHeader("Content-Type", "application/json");
 
-            response = client.Execute(request1);
+            response = client.Execute(keyIdRequest);
             content = response.Content;
 
             thingWorxKeyResp = JsonConvert.DeserializeObject<ThingWorxKeyResponse>(content);
