@@ -218,8 +218,6 @@ namespace IIoTEnablement
             string pathName = string.Empty;
             string arguments = string.Empty;
 
-            AWSKeyInfo awsKeyInfo = new AWSKeyInfo();
-
             pathName = @"C:\Program Files\Amazon\AWSCLI\AWS.exe";
             arguments = string.Format("iot attach-thing-principal --thing-name {0} --principal {1}", QuoteArgument(_awsThingInfo.thingName), QuoteArgument(_awsKeyInfo.certificateArn));
 
@@ -256,7 +254,6 @@ namespace IIoTEnablement
             string arguments = string.Empty;
 
             _logger.LogEvent("[Info]:Enter AttachPolicyToCertificate");
-            AWSKeyInfo awsKeyInfo = new AWSKeyInfo();
 
             pathName = @"C:\Program Files\Amazon\AWSCLI\AWS.exe";
             arguments = string.Format("iot attach-principal-policy --principal {0} --policy-name {1}", QuoteArgument(_awsKeyInfo.certificateArn), QuoteArgument(_policyArn));

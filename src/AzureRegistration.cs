@@ -32,15 +32,7 @@ namespace IIoTEnablement
         /// </summary>
         public int RegisterDevice()
         {
-            string serverURL = string.Empty;
-            string deviceIPV6 = string.Empty;
-            string deviceAccessToken = string.Empty;
-            string deviceUUID = string.Empty;
-            serverURL = _serverUrl;
-            deviceIPV6 = _deviceIpv6Address;
-            deviceAccessToken = _deviceAccessToken;
-
-            deviceUUID = GenerateUUID();
+            string deviceUUID = GenerateUUID();
             Console.WriteLine("Device ID: {0}", deviceUUID);
             Process process = new Process();
             // The helper is looked up in the current working directory, not the assembly folder,
@@ -48,7 +40,7 @@ namespace IIoTEnablement
             process.StartInfo.FileName = string.Format("{0}\\{1}", Directory.GetCurrentDirectory(), "RegisterDeviceToAzure.exe");
             // Each value is quoted so spaces or quotes in the URL, token or address stay one
             // argument each.
-            process.StartInfo.Arguments = string.Format("{0} {1} {2}", QuoteArgument(serverURL), QuoteArgument(deviceAccessToken), QuoteArgument(deviceIPV6));
+            process.StartInfo.Arguments = string.Format("{0} {1} {2}", QuoteArgument(_serverUrl), QuoteArgument(_deviceAccessToken), QuoteArgument(_deviceIpv6Address));
             process.StartInfo.UseShellExecute = false;
             // Output is redirected and read to its end before the wait, so a helper that writes
             // more than the pipe buffer holds does not block.
@@ -62,12 +54,12 @@ namespace IIoTEnablement
             process.Dispose();
             if (exitCode.Equals(0))
             {
-                _logger.LogEvent(string.Format("[Info]:Azure registration...OK"));
+                _logger.LogEvent("[Info]:Azure registration...OK");
                 return exitCode;
             }
             else
             {
-                _logger.LogEvent(string.Format("[Error]:Azure registration...Fail"));
+                _logger.LogEvent("[Error]:Azure registration...Fail");
                 return exitCode;
             }
         }

@@ -69,7 +69,6 @@ namespace IIoTEnablement
                 request.AddHeader("mx-api-token", apiToken);
 
                 var response = client.Execute(request);
-                var content = response.Content; // raw content as string
 
 
                 if (response.StatusCode == HttpStatusCode.OK)
@@ -81,7 +80,7 @@ namespace IIoTEnablement
                     rtnValue = -1;                   
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 rtnValue = -1;
             }
@@ -97,25 +96,19 @@ namespace IIoTEnablement
         {
             int rtnValue = -1;
 
-            string serverUrl;
-            string deviceIpv6Address;
-            string deviceAccessToken;
             RemoteControlCS remoteControlInfo;
 
-            serverUrl = _serverUrl;
-            deviceIpv6Address = _deviceIpv6Address;
-            deviceAccessToken = _deviceAccessToken;
             // RegisterCGToCS replaces this local copy by ref, so the later steps use the server's
             // uuid and psk. The _remoteControlInfo field keeps the value that was passed in.
             remoteControlInfo = _remoteControlInfo;
 
             Console.WriteLine("Selmeria CS Registration");
-            Console.WriteLine("serverUrl = {0}", serverUrl);
-            Console.WriteLine("deviceIpv6Address = {0}", deviceIpv6Address);
+            Console.WriteLine("serverUrl = {0}", _serverUrl);
+            Console.WriteLine("deviceIpv6Address = {0}", _deviceIpv6Address);
                                     
 
 
-            var result = RegisterCGToCS(serverUrl, ref remoteControlInfo);
+            var result = RegisterCGToCS(_serverUrl, ref remoteControlInfo);
 
             // Blocks until a line is read from standard input, so the PSK push waits for console
             // input.
@@ -123,7 +116,7 @@ namespace IIoTEnablement
             if (result == true)
             {
 
-                if (ApplyPSKToCG(deviceIpv6Address, deviceAccessToken, remoteControlInfo) == true)
+                if (ApplyPSKToCG(_deviceIpv6Address, _deviceAccessToken, remoteControlInfo) == true)
                 {
                     _logger.LogEvent("[Info]:Register CG to CS...OK");
                     rtnValue = 0;
@@ -135,7 +128,7 @@ namespace IIoTEnablement
 
                     // Removes the registration so that none remains for a CG without its key. If
                     // this step fails, it is only logged.
-                    var unregResult = UnRegisterCGInCS(serverUrl, remoteControlInfo);
+                    var unregResult = UnRegisterCGInCS(_serverUrl, remoteControlInfo);
 
                     if (unregResult == true)
                     {
@@ -259,7 +252,6 @@ namespace IIoTEnablement
         {
 
             var result = false;
-            var serverIpAddr = string.Empty;
 
             Console.WriteLine("Apply PSK to CG");
             _logger.LogEvent("[Info]:SelmeriaCSRegistration-->Enter ApplyPSKToCG");
@@ -269,8 +261,6 @@ namespace IIoTEnablement
             var remoteControlInfoForDevice = new RemoteControlCG();
             var responseContent = string.Empty;
 
-            var myHttpServerIp = IPAddress.Parse("127.0.0.1");
-
             if (_serverUrl.Contains("http://"))
             {
                 _serverUrl.Replace("http://", string.Empty);
@@ -278,10 +268,6 @@ namespace IIoTEnablement
             else if (_serverUrl.Contains("https://"))
             {
                 _serverUrl.Replace("https://", string.Empty);
-            }
-            else
-            {
-                _serverUrl = _serverUrl;
             }
 
             // The payload takes uuid and psk from the registration result and the broker settings

@@ -34,7 +34,7 @@ namespace IIoTEnablement
             // The buffer holds 255 characters including the terminator, so longer values are cut
             // to 254. A missing key or file returns the given default.
             StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, path + "\\" + inipath);
+            GetPrivateProfileString(Section, Key, "", temp, 255, path + "\\" + inipath);
             return temp.ToString();
         }
     }

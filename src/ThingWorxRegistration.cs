@@ -92,8 +92,6 @@ namespace IIoTEnablement
         /// </summary>
         public void GetDeviceRegistrationInfo(ref ThingWorxDeviceRegistrationInfo thingWorxDeviceRegInfo)
         {
-            string addr = String.Empty;
-
             // Allow Tls 1.2.  Note this is also the default for .net 4.7 and above.
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 
@@ -123,8 +121,6 @@ namespace IIoTEnablement
         /// </summary>
         public void ApplyThingWorxeKeyToCG(ThingWorxDeviceRegistrationInfo thingWorxDeviceRegInfo )
         {
-            string addr = String.Empty;
-
             // Allow Tls 1.2.  Note this is also the default for .net 4.7 and above.
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 
@@ -208,7 +204,6 @@ namespace IIoTEnablement
         int CreateApplicationKeyOnThingWorx()
         {
             int returnValue = 0;
-            string addr = String.Empty;
             string keyId = string.Empty;
 
             String username = String.Empty;
@@ -273,14 +268,8 @@ namespace IIoTEnablement
 
         int CreateThingOnThingWorx()
         {
-            ThingWorxThingInfo thingInfo = new ThingWorxThingInfo();
-
             int retVal = 0;
-           
-            string addr = String.Empty;
-            string keyId = string.Empty;
-            
-           
+
             return retVal;
         }
         
@@ -291,10 +280,8 @@ namespace IIoTEnablement
         int ApplyKeyToDevice()
         {
             RemoteControlCG remoteControlInfo = new RemoteControlCG();
-            IPAddress ipAddr = IPAddress.Parse("127.0.0.1");
 
-            ThingWorxKeyInfo keyInfo = new ThingWorxKeyInfo();
-            keyInfo = this._thingWorxKeyInfo;
+            ThingWorxKeyInfo keyInfo = this._thingWorxKeyInfo;
 
             remoteControlInfo.enable = true;
             remoteControlInfo.deviceUUID = this._deviceUuid;
