@@ -30,7 +30,7 @@ namespace IIoTEnablement
 
         public IPAddress ConvertUInt32ToIPv4Address(uint addressInteger)
         {
-            if (addressInteger < 0 || addressInteger > 4294967295)
+            if (addressInteger < 0 || addressInteger > uint.MaxValue)
             {
                 throw new ArgumentOutOfRangeException("addressInteger", "The value of addressInteger must be between 0 and 4294967295.");
             }
